@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-public class CrystalObj : MonoBehaviour, IPointerClickHandler, IPointerMoveHandler
+public class CrystalObj : MonoBehaviour, IPointerClickHandler, IPointerMoveHandler, IPointerDownHandler
 {
     public BigInteger multiplier = 1;
     public int price;

@@ -7,6 +7,17 @@ using Xunit;
 
 public class JobTests
 {
+    /// <summary>
+    /// The game after its first frame: one crystal dropped at the right spawn, no more to come.
+    /// </summary>
+    internal static Game Start()
+    {
+        var game = new Game();
+        game.Frame();
+        game.machine.crystalsLeft = 0;
+        return game;
+    }
+
     [Fact]
     public void StartsRoundOne()
     {
@@ -24,5 +35,16 @@ public class JobTests
         Assert.True(game.exit.activeSelf);
         game.Wait(0.7);
         Assert.False(game.exit.activeSelf);
+    }
+
+    [Fact]
+    public void PointerDownSplitsACrystal()
+    {
+        var game = Start();
+        game.Crystals[0].multiplier = 5;
+        game.PointerDown(game.Crystals[0]);
+        game.Frame();
+        Assert.Equal(2, game.Crystals.Length);
+        Assert.All(game.Crystals, c => Assert.Equal((1.0, 5), (System.Math.Round(c.transform.localScale.x, 3), (int)c.multiplier)));
     }
 }
