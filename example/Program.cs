@@ -93,11 +93,10 @@ public class Game
     }
 
     public CrystalObj[] Crystals => Object.FindObjectsOfType<CrystalObj>();
+    public SlotCrystal[] Slots => new[] { machine.slotCr1, machine.slotCr2, machine.slotCr3 };
 
-    /// <summary>
-    /// One frame, after the physics that motion would do: crystals at the Block's height enter the
-    /// active exit, and crystals within the cursor's radius enter its enabled collider.
-    /// </summary>
+    // One frame, after the physics that motion would do: crystals at the Block's height enter the
+    // active exit, and crystals within the cursor's radius enter its enabled collider.
     public void Frame(float deltaTime = 1 / 60f)
     {
         Vector3 at = cursorClick.cursor.transform.position;
@@ -151,7 +150,7 @@ public class Game
 
     public string Status()
     {
-        var offers = new[] { machine.slotCr1, machine.slotCr2, machine.slotCr3 }.Select(s => s.currentBall?.name ?? "-");
+        var offers = Slots.Select(s => s.currentBall?.name ?? "-");
         return $"level {machine.level} | points {machine.pointsText.text} | to come {machine.crystalsLeft} | menu {(machine.menu.activeSelf ? "shown" : "hidden")} | offers {string.Join(", ", offers)}";
     }
 
@@ -161,9 +160,7 @@ public class Game
             + (c.isChecked ? " scored" : "") + (c.isFreezed ? " frozen" : "") + (c.isLaved ? " laved" : "")));
     }
 
-    /// <summary>
-    /// Runs one of the example's commands and returns its answer.
-    /// </summary>
+    // Runs one of the example's commands and returns its answer.
     public string Run(string line)
     {
         var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);

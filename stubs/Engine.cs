@@ -15,25 +15,10 @@ namespace UnityEngine
     {
         internal bool destroyed;
 
-        public static GameObject Instantiate(GameObject original)
-        {
-            return Instantiate(original, original.transform.position, original.transform.rotation);
-        }
-
-        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
-        {
-            return Engine.Copy(original, position, rotation);
-        }
-
-        public static void Destroy(Object obj, float t = 0)
-        {
-            Engine.destroys.Add((obj, Engine.time + t));
-        }
-
-        public static T[] FindObjectsOfType<T>()
-        {
-            return Engine.scene.Where(o => o.activeSelf).SelectMany(o => o.components.OfType<T>()).ToArray();
-        }
+        public static GameObject Instantiate(GameObject original) => Engine.Copy(original, original.transform.position, original.transform.rotation);
+        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) => Engine.Copy(original, position, rotation);
+        public static void Destroy(Object obj, float t = 0) => Engine.destroys.Add((obj, Engine.time + t));
+        public static T[] FindObjectsOfType<T>() => Engine.scene.Where(o => o.activeSelf).SelectMany(o => o.components.OfType<T>()).ToArray();
     }
 
     public sealed class GameObject : Object
@@ -57,31 +42,14 @@ namespace UnityEngine
                 Engine.scene.Add(this);
         }
 
-        /// <summary>
-        /// The stand-in's own: an object kept out of the scene, for Instantiate to copy.
-        /// </summary>
-        public static GameObject Prefab(string name)
-        {
-            return new GameObject(name, false);
-        }
+        // The stand-in's own: an object kept out of the scene, for Instantiate to copy.
+        public static GameObject Prefab(string name) => new GameObject(name, false);
 
         public Transform transform { get; }
         public bool activeSelf { get; private set; } = true;
-
-        public void SetActive(bool value)
-        {
-            activeSelf = value;
-        }
-
-        public bool CompareTag(string tag)
-        {
-            return this.tag == tag;
-        }
-
-        public T GetComponent<T>()
-        {
-            return components.OfType<T>().FirstOrDefault();
-        }
+        public void SetActive(bool value) => activeSelf = value;
+        public bool CompareTag(string tag) => this.tag == tag;
+        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
         public T AddComponent<T>() where T : Component
         {
@@ -110,11 +78,7 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-
-        public T GetComponent<T>()
-        {
-            return gameObject.GetComponent<T>();
-        }
+        public T GetComponent<T>() => gameObject.GetComponent<T>();
     }
 
     public class Behaviour : Component
@@ -134,9 +98,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>
-    /// The stand-in's own frame loop, driven by the host: the example and the tests.
-    /// </summary>
+    // The stand-in's own frame loop, driven by the host: the example and the tests.
     public static class Engine
     {
         internal class Routine
@@ -146,9 +108,7 @@ namespace UnityEngine
             public float resume;
         }
 
-        /// <summary>
-        /// Runs the scripts' await continuations between frames, as Unity's context does.
-        /// </summary>
+        // Runs the scripts' await continuations in the next frame, as Unity's context does.
         sealed class FrameContext : SynchronizationContext
         {
             internal readonly ConcurrentQueue<(SendOrPostCallback call, object state)> posted = new ConcurrentQueue<(SendOrPostCallback, object)>();
@@ -165,9 +125,7 @@ namespace UnityEngine
         internal static float time;
         static FrameContext context = new FrameContext();
 
-        /// <summary>
-        /// Empties the scene; continuations of the old one are dropped.
-        /// </summary>
+        // Empties the scene; continuations of the old one are dropped.
         public static void Clear()
         {
             scene.Clear();
@@ -176,16 +134,11 @@ namespace UnityEngine
             time = 0;
             Input.mousePosition = default;
             Input.mouseHeld = false;
-            Input.NextFrame();
-            Input.NextFrame();
             context = new FrameContext();
             SynchronizationContext.SetSynchronizationContext(context);
         }
 
-        /// <summary>
-        /// One frame: Start of new scripts, Update, coroutines, posted continuations, then the
-        /// frame's destroys.
-        /// </summary>
+        // One frame: Start of new scripts, Update, coroutines, posted continuations, destroys.
         public static void Frame(float deltaTime)
         {
             SynchronizationContext.SetSynchronizationContext(context);
@@ -232,19 +185,15 @@ namespace UnityEngine
                 routines.Remove(routine);
         }
 
-        /// <summary>
-        /// Calls a script's message method, private ones too, if it has one.
-        /// </summary>
+        // Calls a script's message method, private ones too, if it has one.
         internal static void Send(Component target, string methodName, object value)
         {
             var method = target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             method?.Invoke(target, BindingFlags.DoNotWrapExceptions, null, method.GetParameters().Length == 0 ? null : new[] { value }, null);
         }
 
-        /// <summary>
-        /// Instantiate: a scene object with a copy of each component. Only what Unity serializes is
-        /// copied; references to the original or its components point at the copy's.
-        /// </summary>
+        // A scene object with a copy of each component. Only what Unity serializes is copied;
+        // references to the original or its components point at the copy's.
         internal static GameObject Copy(GameObject original, Vector3 position, Quaternion rotation)
         {
             var copy = new GameObject(original.name + "(Clone)") { tag = original.tag, layer = original.layer };
@@ -273,9 +222,7 @@ namespace UnityEngine
             return type.IsPrimitive || type.IsEnum || type == typeof(string) || type.Namespace == "UnityEngine" || type.IsSubclassOf(typeof(Object));
         }
 
-        /// <summary>
-        /// Arrays and lists are copied element by element; as in Unity, a missing one is empty.
-        /// </summary>
+        // Arrays and lists are copied element by element; as in Unity, a missing one is empty.
         static object Remap(object value, Type type, Dictionary<object, object> map)
         {
             if (type.IsArray || type.IsGenericType)

@@ -36,9 +36,7 @@ namespace UnityEngine
         public static Vector3 operator /(Vector3 v, float d) => new Vector3(v.x / d, v.y / d, v.z / d);
     }
 
-    /// <summary>
-    /// Holds the rotation as Euler angles in degrees; enough for a 2D game.
-    /// </summary>
+    // Holds the rotation as Euler angles in degrees.
     public struct Quaternion
     {
         public Vector3 eulerAngles;
@@ -51,14 +49,12 @@ namespace UnityEngine
         public float r;
         public float g;
         public float b;
-        public float a;
 
-        public Color(float r, float g, float b, float a = 1)
+        public Color(float r, float g, float b)
         {
             this.r = r;
             this.g = g;
             this.b = b;
-            this.a = a;
         }
 
         public static Color blue => new Color(0, 0, 1);
@@ -87,8 +83,7 @@ namespace UnityEngine
     public enum RigidbodyType2D
     {
         Dynamic,
-        Kinematic,
-        Static
+        Kinematic
     }
 
     public class Rigidbody2D : Component
@@ -105,32 +100,22 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>
-    /// A contact as the host delivers it: the other object.
-    /// </summary>
+    // A contact as the host delivers it: the other object.
     public class Collision2D
     {
         public GameObject gameObject;
     }
 
-    /// <summary>
-    /// A plain orthographic camera at the origin: one screen unit is one world unit.
-    /// </summary>
+    // A plain orthographic camera at the origin: one screen unit is one world unit.
     public class Camera : Behaviour
     {
         public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.gameObject.CompareTag("MainCamera"));
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return position;
-        }
+        public Vector3 ScreenToWorldPoint(Vector3 position) => position;
     }
 
     public static class Input
     {
-        /// <summary>
-        /// Set by the host: where the mouse is and whether its left button is held.
-        /// </summary>
+        // Set by the host: where the mouse is and whether its left button is held.
         public static Vector3 mousePosition;
         public static bool mouseHeld;
         static bool held;
