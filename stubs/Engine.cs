@@ -152,7 +152,7 @@ namespace UnityEngine
                 script.started = true;
                 Send(script, "Start", null);
             }
-            foreach (var script in scripts.Where(s => s.started && s.enabled && !s.destroyed && s.gameObject.activeSelf))
+            foreach (var script in scripts.Where(s => s.started && s.enabled && s.gameObject.activeSelf))
                 Send(script, "Update", null);
             foreach (var routine in waiting.Where(r => time >= r.resume))
                 Resume(routine);
