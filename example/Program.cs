@@ -144,7 +144,9 @@ public class Game
     {
         if (!machine.menu.activeSelf)
             return "the menu is hidden";
-        buttons[button].GetComponent<IPointerClickHandler>().OnPointerClick(new PointerEventData());
+        if (!buttons.TryGetValue(button, out var pressed))
+            return "no button " + button;
+        pressed.GetComponent<IPointerClickHandler>().OnPointerClick(new PointerEventData());
         return "";
     }
 
