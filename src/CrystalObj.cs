@@ -1,5 +1,5 @@
 using System.Collections;
-using System.Numerics;
+using BigInteger = System.Numerics.BigInteger;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -169,9 +169,9 @@ public class CrystalObj : MonoBehaviour, IPointerClickHandler, IPointerMoveHandl
 
     async void OnTriggerEnter2D(Collider2D collision)
     {
-        // Only pieces below scale 1 score on a Block; scoring marks the crystal checked so clicks
-        // no longer split it, and points are added only while a round is playing.
-        if (transform.localScale.x < 1f && collision.gameObject.CompareTag("Block"))
+        // Only unscored pieces below scale 1 score on a Block; scoring marks the crystal checked so
+        // clicks no longer split it, and points are added only while a round is playing.
+        if (!isChecked && transform.localScale.x < 1f && collision.gameObject.CompareTag("Block"))
         {
             isChecked = true;
             breaking += 0.001f;
@@ -185,7 +185,8 @@ public class CrystalObj : MonoBehaviour, IPointerClickHandler, IPointerMoveHandl
             gameObject.layer = 10;
             // Removal is delayed three seconds so the crystal can fall clear on the exit layer.
             await Task.Delay(3000);
-            Destroy(gameObject);
+            if (this != null)
+                Destroy(gameObject);
         }
         if (collision.gameObject.CompareTag("Cursor"))
         {

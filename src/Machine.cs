@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.Numerics;
+using BigInteger = System.Numerics.BigInteger;
 using System.Threading.Tasks;
 using TMPro;
 using UnityEngine;
@@ -125,7 +125,7 @@ public class Machine : MonoBehaviour
         crystalsLeft = 0;
         playing = false;
         level++;
-        difficulty *= (int)mult;
+        difficulty *= (BigInteger)mult;
         if (level >= 20)
             mult *= 2;
         menu.SetActive(true);
