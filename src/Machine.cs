@@ -150,7 +150,7 @@ public class Machine : MonoBehaviour
             // Crystal count is 23 per level scaled by 0.6 to 1.5, e.g. level 2 gives 27 to 69.
             crystalsLeft = (int)((23 * level) * Random.Range(0.6f, 1.5f));
             // Target is level squared times difficulty times 15 times 0.4 to 1.6, e.g. level 2
-            // with difficulty 2 gives 96 to 384.
+            // with difficulty 2 gives 48 to 192.
             needPoints = level * difficulty * (BigInteger)(level * 15 * Random.Range(0.4f, 1.6f));
             playing = true;
             // Exit trigger stays on for half a second to clear crystals left from the previous
